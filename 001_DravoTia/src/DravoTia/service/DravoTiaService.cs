@@ -1,6 +1,5 @@
 using DravoTia.server;
 using LansaDex.windowsService;
-using LansaDex.windowsService.properties;
 using System.Diagnostics.Eventing.Reader;
 using System.ServiceModel;
 

@@ -1,0 +1,29 @@
+using System.IO;
+using DravoTia;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DravoTia.Tests
+{
+    /// <summary>
+    /// Initialises the agent's settings as the service start does: logger, then the settings and
+    /// data folders from DravoTia.exe.config beside the test assembly.
+    /// </summary>
+    public static class TestSetup
+    {
+        public static void Init()
+        {
+            ServiceConfig.agentConfig = null;
+            ServiceConfig.initLogger();
+            ServiceConfig.initService();
+        }
+
+        /// <summary>The lines the log file holds now.</summary>
+        public static string Log()
+        {
+            string file = ServiceConfig.printerDataPath + "/DravoTia.log";
+            return File.Exists(file) ? File.ReadAllText(file) : "";
+        }
+    }
+}
