@@ -152,10 +152,11 @@ public class EPSONPrinter
                                 supply.colorIndex = supply.tonerIndex;
                                 supply.isColorant = true;
                                 supply.tonerColor = (int)(TONERCOLOR)toner;
-                                supply.tonerColorName = ((TONERCOLOR)toner).ToString();
+                                supply.tonerColorName = TonerColor.get(toner).ToString();
                                 supply.tonerFillingTypeName = "getsUsed";
                                 supply.tonerEmptyPattern = ".*" + supply.tonerColorName + ".*";
                                 supply.tonerLowPattern = ".*" + supply.tonerColorName + ".*";
+                                tmpPrinter.supplies.Add(supply);
                             }
                             
                             supply.tonerLevel = level;

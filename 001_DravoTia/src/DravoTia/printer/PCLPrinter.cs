@@ -14,8 +14,9 @@ namespace DravoTia.printer
         public static void openPrinter(USBPrinter printer)
         {
             printer.openPort();
+            bool firstOpen = printer.ustatusEvent == null;
 
-            if (printer.ustatusEvent == null)
+            if (firstOpen)
             {
                 printer.ustatusEvent += ustatusEvent;
                 printer.dispatcherEvent += dispatcherEvent;
@@ -29,7 +30,7 @@ namespace DravoTia.printer
             
             if (!printer.readerRunning) printer.startReader();
 
-            if (printer.ustatusEvent == null)
+            if (firstOpen)
             {
                 initUstatusEvents(printer);
             }

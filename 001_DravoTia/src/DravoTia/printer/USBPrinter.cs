@@ -1,6 +1,5 @@
 using System;
 using DravoTia.definition;
-using DravoTia.request;
 using DravoTia.structs;
 using DravoTia.usb;
 using DravoTia.utils;
@@ -32,20 +31,20 @@ namespace DravoTia.printer
         [XmlIgnore]
         public USBMessageEvent messageEvent;
 
-        [XmlIgnore]
+        [NonSerialized, XmlIgnore]
         public USBMessageEvent ustatusEvent;
 
-        [XmlIgnore]
+        [NonSerialized, XmlIgnore]
         public USBMessageEvent bdcstEvent; 
 
-        [XmlIgnore]
+        [NonSerialized, XmlIgnore]
         public DispatcherEvent dispatcherEvent; 
 
         
 
-        [XmlIgnore]
+        [NonSerialized, XmlIgnore]
         private Regex epsonpattern = new Regex("@BDC ST2\r\n.");
-        [XmlIgnore]
+        [NonSerialized, XmlIgnore]
         private Dictionary<string, PCLRequest> dispatcher = new Dictionary<string, PCLRequest>();
         [XmlIgnore]
         private readonly object dispatcherLock = new Object();
