@@ -97,10 +97,10 @@ namespace DravoTia.contracts
                 ServiceConfig.syncConfig = config;
                 config.save<AmqSyncConfig>(ServiceConfig.printerDataPath + "/syncConfig.xml", false);
 
-                // The queue manager is reinitialised with a fresh AmqConfig that holds its
-                // built-in connection defaults.
+                // The queue manager (only the thinAgent mode runs one) is reinitialised with a
+                // fresh AmqConfig that holds its built-in connection defaults.
                 AmqConfig amqConfig = new AmqConfig();
-                ServiceConfig.amqManager.reinit(amqConfig);
+                ServiceConfig.amqManager?.reinit(amqConfig);
             }
         }
 

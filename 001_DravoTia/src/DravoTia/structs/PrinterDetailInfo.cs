@@ -17,11 +17,11 @@ namespace DravoTia.structs
     [XmlRoot(Namespace = "", ElementName = "printerDetailInfo")]
     public class PrinterDetailInfo: PrinterInfo
     {
-        [XmlIgnore]
+        [NonSerialized, XmlIgnore]
         public ModelDefinition definition;
-        [XmlIgnore]
+        [NonSerialized, XmlIgnore]
         public ModelDefinitionOid oidDefinition;
-        [XmlIgnore]
+        [NonSerialized, XmlIgnore]
         public DefaultDefinitionOid oidDefault;
 
         public int technologieType = Globals.unset;

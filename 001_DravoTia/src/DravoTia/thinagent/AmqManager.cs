@@ -79,6 +79,7 @@ namespace DravoTia.thinagent
                     }
                     catch (Exception)
                     {
+                        masterReady = false;
                         logger.LogWarn("Exchange of master Agent not present. Waiting for Master: " + masterAgentId + " to get ready", 220);
                         startMasterCheck();
                     }
@@ -129,6 +130,7 @@ namespace DravoTia.thinagent
         public void startMasterCheck()
         {
             masterCheckThread = new Thread(masterCheckThreadFunc);
+            masterCheckThread.IsBackground = true;
             masterCheckThread.Start();
         }
 

@@ -279,6 +279,7 @@ namespace DravoTia.thinagent
                             else
                             {
                                 logger.LogWarn("Connection down. Cannot deliver any messages", LogCategory.REMOTEREQUEST);
+                                queuePointer = messageQueue.Count;
                                 break;
                             }
                         }
@@ -360,6 +361,7 @@ namespace DravoTia.thinagent
             if (e.Initiator == ShutdownInitiator.Application)
             {
                 logger.LogInfo("The connection to the RabbitMQ Sync server was shut down.", LogCategory.SYNC);
+                stopMessageQueue();
             }
             else if (sender is IModel)
             {
@@ -370,8 +372,6 @@ namespace DravoTia.thinagent
             {
                 logger.LogWarn("The connection to the RabbitMQ Sync server got interrupted.", LogCategory.SYNC);
             }
-
-            stopMessageQueue();
         }
     }
 }
