@@ -30,7 +30,7 @@ namespace DravoTia.Tests
                 Assert.Contains(ServiceConfig.serviceTitle + " wurde erfolgreich gestartet.", TestSetup.Log());
 
                 ChannelFactory<IIPCService> factory = new ChannelFactory<IIPCService>(
-                    new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:9419/DravoTia/IPCService");
+                    new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:9429/DravoTia/IPCService");
                 IIPCService client = factory.CreateChannel();
 
                 client.SetSyncMode(SyncModes.pushSync);

@@ -17,6 +17,10 @@ namespace DravoTia.Tests
             ServiceConfig.agentConfig = null;
             ServiceConfig.initLogger();
             ServiceConfig.initService();
+            // a pull port of the tests' own (as the WCF port in App.config), so that an agent running
+            // on this machine does not stand in the way
+            ServiceConfig.agentConfig.AgentNetworkPort = 9428;
+            ServiceConfig.saveAgentConfiguration();
         }
 
         /// <summary>The lines the log file holds now.</summary>

@@ -99,9 +99,10 @@ namespace DravoTia.Tests
         {
             StandIn.Fresh();
             ServiceHost host = Host();
-            TrayAppContext tray = Start();
+            TrayAppContext tray = null;
             try
             {
+                tray = Start();
                 MenuItem printers = Item(tray, "Printers");
                 Assert.Equal(new[] { StandIn.Epson, StandIn.Kyocera }, Texts(printers).OrderBy(t => t));
 
@@ -125,7 +126,7 @@ namespace DravoTia.Tests
             }
             finally
             {
-                Icon(tray).Dispose();
+                if (tray != null) Icon(tray).Dispose();
                 host.Abort();
             }
         }
@@ -136,9 +137,10 @@ namespace DravoTia.Tests
             StandIn.Init();
             ServiceConfig.agentConfig.thinAgentId = "thin-test";
             ServiceHost host = Host();
-            TrayAppContext tray = Start();
+            TrayAppContext tray = null;
             try
             {
+                tray = Start();
                 bool[] Checks() => Item(tray, "Sync Mode").MenuItems.Cast<MenuItem>().Select(i => i.Checked).ToArray();
                 bool[] Dialogs() => new[] { "Edit Location", "ThinAgent Sync Config", "Edit Push Url" }.Select(t => Item(tray, t).Enabled).ToArray();
                 Assert.Equal(new[] { true, false, false }, Checks());
@@ -158,7 +160,7 @@ namespace DravoTia.Tests
             }
             finally
             {
-                Icon(tray).Dispose();
+                if (tray != null) Icon(tray).Dispose();
                 host.Abort();
                 Restore();
             }
@@ -169,9 +171,10 @@ namespace DravoTia.Tests
         {
             StandIn.Init();
             ServiceHost host = Host();
-            TrayAppContext tray = Start();
+            TrayAppContext tray = null;
             try
             {
+                tray = Start();
                 MenuItem debug = Item(tray, "enable DebugLog");
                 Assert.Empty(Click(debug));
                 Assert.True(ServiceConfig.agentConfig.logDebug);
@@ -182,7 +185,7 @@ namespace DravoTia.Tests
             }
             finally
             {
-                Icon(tray).Dispose();
+                if (tray != null) Icon(tray).Dispose();
                 host.Abort();
                 Restore();
             }
@@ -199,9 +202,10 @@ namespace DravoTia.Tests
             ServiceConfig.agentConfig.thinAgentId = "thin-test";
             ServiceConfig.initCom();
             ServiceHost host = Host();
-            TrayAppContext tray = Start();
+            TrayAppContext tray = null;
             try
             {
+                tray = Start();
                 string[] shown = null;
                 Assert.Empty(Click(Item(tray, "Edit Location"), f =>
                 {
@@ -236,7 +240,7 @@ namespace DravoTia.Tests
             }
             finally
             {
-                Icon(tray).Dispose();
+                if (tray != null) Icon(tray).Dispose();
                 host.Abort();
                 Restore();
             }
@@ -250,9 +254,10 @@ namespace DravoTia.Tests
             Thread late = new Thread(() => { Thread.Sleep(7000); host.Open(); });
             late.Start();
             DateTime start = DateTime.Now;
-            TrayAppContext tray = Start();
+            TrayAppContext tray = null;
             try
             {
+                tray = Start();
                 Assert.True(DateTime.Now - start > TimeSpan.FromSeconds(7));
                 host.Abort();
 
@@ -269,7 +274,8 @@ namespace DravoTia.Tests
             }
             finally
             {
-                Icon(tray).Dispose();
+                late.Join();
+                if (tray != null) Icon(tray).Dispose();
                 host.Abort();
             }
         }
