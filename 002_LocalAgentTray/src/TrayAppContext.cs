@@ -41,6 +41,7 @@ namespace LocalAgentTray
                 mode = c.GetSyncMode();
                 debugLog = c.GetDebugMode();
                 printersList = c.GetPrinters();
+                c.Close();
 
             }
             catch (FaultException e)
@@ -158,6 +159,7 @@ namespace LocalAgentTray
                 // The menu is rebuilt from the mode the service reports back rather than the one
                 // requested, so the checkmarks follow whatever the service actually accepted.
                 initMenu(c.GetSyncMode(), debugLog);
+                c.Close();
             }
             catch (FaultException e2)
             {
@@ -181,6 +183,7 @@ namespace LocalAgentTray
                 debugLog = !trayIcon.ContextMenu.MenuItems[6 + menuOffset].Checked;
                 c.SetDebugMode(debugLog);
                 initMenu(c.GetSyncMode(), debugLog);
+                c.Close();
             }
             catch (FaultException e2)
             {
@@ -228,6 +231,7 @@ namespace LocalAgentTray
                 IPCService.IPCServiceClient c = new IPCService.IPCServiceClient();
                 IPCService.PrinterInfo printer = (IPCService.PrinterInfo)((MenuItem)sender).Tag;
                 c.UpdateLocalPrinter(printer);
+                c.Close();
                 MessageBox.Show("Druckerdaten für Drucker: " + printer.printerName + " wurden aktualisiert", "Dienstaufruf", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (FaultException e2)
@@ -249,6 +253,7 @@ namespace LocalAgentTray
                 IPCService.IPCServiceClient c = new IPCService.IPCServiceClient();
                 IPCService.PrinterInfo printer = (IPCService.PrinterInfo)((MenuItem)sender).Tag;
                 this.printersList = c.DeletePrinter(printer);
+                c.Close();
 
                 // Index 0 is the "Printers" submenu. It is rebuilt from the list the service
                 // returns, so the stale entry and its Tag go away.
@@ -284,6 +289,7 @@ namespace LocalAgentTray
             {
                 IPCService.IPCServiceClient c = new IPCService.IPCServiceClient();
                 c.UpdateLocalPrinters();
+                c.Close();
                 MessageBox.Show("Druckerdaten wurden aktualisiert", "Dienstaufruf", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (FaultException e2)
@@ -306,6 +312,7 @@ namespace LocalAgentTray
                 // The service returns the refreshed list, and the Printers submenu is rebuilt from
                 // it, just as it is after a removal.
                 this.printersList = c.UpdatePrintersList();
+                c.Close();
 
 
                 MenuItem mi = trayIcon.ContextMenu.MenuItems[0];

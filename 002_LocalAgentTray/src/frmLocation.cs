@@ -43,6 +43,7 @@ namespace LocalAgentTray
             {
                 IPCService.IPCServiceClient c = new IPCService.IPCServiceClient();
                 location = c.GetLocation();
+                c.Close();
                 foreach (string f in fields)
                     Controls[f].Text = (string)typeof(IPCService.Location).GetProperty(f).GetValue(location);
             }
@@ -68,6 +69,7 @@ namespace LocalAgentTray
                     typeof(IPCService.Location).GetProperty(f).SetValue(location, Controls[f].Text);
                 IPCService.IPCServiceClient c = new IPCService.IPCServiceClient();
                 c.SetLocation(location);
+                c.Close();
                 DialogResult = DialogResult.OK;
             }
             catch (FaultException e2)

@@ -35,6 +35,7 @@ namespace LocalAgentTray
             {
                 IPCService.IPCServiceClient c = new IPCService.IPCServiceClient();
                 pushUrl.Text = c.GetPushUrl();
+                c.Close();
             }
             catch (FaultException e2)
             {
@@ -56,6 +57,7 @@ namespace LocalAgentTray
             {
                 IPCService.IPCServiceClient c = new IPCService.IPCServiceClient();
                 c.SetPushUrl(pushUrl.Text);
+                c.Close();
                 DialogResult = DialogResult.OK;
             }
             catch (FaultException e2)

@@ -42,6 +42,7 @@ namespace LocalAgentTray
             {
                 IPCService.IPCServiceClient c = new IPCService.IPCServiceClient();
                 config = c.GetSyncConfig();
+                c.Close();
                 dealerNo.Text = config.dealerNo;
                 masterAgentId.Text = config.masterAgentId;
             }
@@ -67,6 +68,7 @@ namespace LocalAgentTray
                 config.masterAgentId = masterAgentId.Text;
                 IPCService.IPCServiceClient c = new IPCService.IPCServiceClient();
                 c.SetSyncConfig(config);
+                c.Close();
                 DialogResult = DialogResult.OK;
             }
             catch (FaultException e2)

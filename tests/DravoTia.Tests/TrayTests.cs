@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Reflection;
 using System.ServiceModel;
 using System.Threading;
@@ -176,12 +177,20 @@ namespace DravoTia.Tests
             {
                 tray = Start();
                 MenuItem debug = Item(tray, "enable DebugLog");
-                Assert.Empty(Click(debug));
-                Assert.True(ServiceConfig.agentConfig.logDebug);
-                Assert.True(debug.Checked);
-                Assert.Empty(Click(debug));
-                Assert.False(ServiceConfig.agentConfig.logDebug);
-                Assert.False(debug.Checked);
+                // more clicks than the service holds sessions at once under Mono (10): each click's
+                // client has to close its session, or a later click waits for a free one
+                for (int i = 0; i < 6; i++)
+                {
+                    Assert.Empty(Click(debug));
+                    Assert.True(ServiceConfig.agentConfig.logDebug);
+                    Assert.True(debug.Checked);
+                    Assert.Empty(Click(debug));
+                    Assert.False(ServiceConfig.agentConfig.logDebug);
+                    Assert.False(debug.Checked);
+                }
+                // only the session of the tray's wait for the service stays open
+                Assert.Equal(1, IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                    .Count(c => c.RemoteEndPoint.Port == 9429 && c.State == TcpState.Established));
             }
             finally
             {
