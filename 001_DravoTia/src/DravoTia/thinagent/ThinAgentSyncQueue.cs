@@ -219,9 +219,9 @@ namespace DravoTia.thinagent
 
                 while (this.queueStartet)
                 {
-                    if ((messageQueue.Count - queuePointer) <= 0)
+                    lock (queueNotify)
                     {
-                        lock (queueNotify)
+                        if ((messageQueue.Count - queuePointer) <= 0)
                         {
                             System.Threading.Monitor.Wait(queueNotify);
                         }
