@@ -1,6 +1,3 @@
-using System;
-using System.Drawing;
-using System.ServiceModel;
 using System.Windows.Forms;
 
 namespace LocalAgentTray
@@ -9,7 +6,7 @@ namespace LocalAgentTray
     /// Shows the service's ThinAgent sync config (dealer number, master agent id) and sends it back
     /// with the edited values on OK; the sync timestamps go back as they came.
     /// </summary>
-    class frmSyncConfig : Form
+    class frmSyncConfig : ServiceDialog
     {
         private TextBox dealerNo = new TextBox { Name = "dealerNo", Left = 115, Top = 10, Width = 250 };
         private TextBox masterAgentId = new TextBox { Name = "masterAgentId", Left = 115, Top = 36, Width = 250 };
@@ -22,65 +19,21 @@ namespace LocalAgentTray
             Controls.Add(dealerNo);
             Controls.Add(new Label { Text = "Master Agent Id", Left = 10, Top = 39, Width = 100 });
             Controls.Add(masterAgentId);
-            Button ok = new Button { Text = "OK", Left = 209, Top = 72 };
-            ok.Click += Save;
-            Button cancel = new Button { Text = "Cancel", Left = 290, Top = 72, DialogResult = DialogResult.Cancel };
-            Controls.Add(ok);
-            Controls.Add(cancel);
-            AcceptButton = ok;
-            CancelButton = cancel;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = false;
-            StartPosition = FormStartPosition.CenterScreen;
-            ClientSize = new Size(375, 107);
+            AddButtons(209, 72);
         }
 
-        protected override void OnLoad(EventArgs e)
+        protected override void LoadFrom(IPCService.IPCServiceClient c)
         {
-            base.OnLoad(e);
-            try
-            {
-                IPCService.IPCServiceClient c = new IPCService.IPCServiceClient();
-                config = c.GetSyncConfig();
-                c.Close();
-                dealerNo.Text = config.dealerNo;
-                masterAgentId.Text = config.masterAgentId;
-            }
-            catch (FaultException e2)
-            {
-                MessageBox.Show(e2.Message, "Dienstaufruf fehlgeschlagen", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                System.Console.WriteLine(e2.Message + " --> " + e2.Message + " - " + e2.Reason);
-                Close();
-            }
-            catch (Exception e2)
-            {
-                MessageBox.Show(e2.Message, "Dienstaufruf fehlgeschlagen", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                System.Console.WriteLine(e2.Message);
-                Close();
-            }
+            config = c.GetSyncConfig();
+            dealerNo.Text = config.dealerNo;
+            masterAgentId.Text = config.masterAgentId;
         }
 
-        void Save(object sender, EventArgs e)
+        protected override void SaveTo(IPCService.IPCServiceClient c)
         {
-            try
-            {
-                config.dealerNo = dealerNo.Text;
-                config.masterAgentId = masterAgentId.Text;
-                IPCService.IPCServiceClient c = new IPCService.IPCServiceClient();
-                c.SetSyncConfig(config);
-                c.Close();
-                DialogResult = DialogResult.OK;
-            }
-            catch (FaultException e2)
-            {
-                MessageBox.Show(e2.Message, "Dienstaufruf fehlgeschlagen", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                System.Console.WriteLine(e2.Message + " --> " + e2.Message + " - " + e2.Reason);
-            }
-            catch (Exception e2)
-            {
-                MessageBox.Show(e2.Message, "Dienstaufruf fehlgeschlagen", MessageBoxButtons.OK, MessageBoxIcon.Stop);
-                System.Console.WriteLine(e2.Message);
-            }
+            config.dealerNo = dealerNo.Text;
+            config.masterAgentId = masterAgentId.Text;
+            c.SetSyncConfig(config);
         }
     }
 }
