@@ -103,6 +103,7 @@ namespace DravoTia.Tests
             Assert.Equal("Kyocera", kyocera.manufacturer);
             Assert.Equal(@"USB\VID_0482&PID_0495\KYO0001", kyocera.deviceInstanceID);
             Assert.Equal(typeof(PrinterInfo), kyocera.GetType());
+            Assert.Equal("ECOSYS P2040dn", StandIn.Saved(StandIn.Kyocera).model);
             Assert.NotNull(StandIn.Find(PrinterConfigList.load(ServiceConfig.printerDataPath + "/printerConfigList.xml"), StandIn.Epson));
             int count = list.Count;
             Assert.Equal(count, ipc.UpdatePrintersList().Count);
@@ -177,14 +178,15 @@ namespace DravoTia.Tests
         {
             StandIn.Fresh();
             ServiceConfig.agentConfig.PrinterPollInterval = 1000;
-            ServiceConfig.checkForLokalPrinters();
+            ServiceConfig.checkForLokalPrinters(); // the new printers' first update reads 12345
+            StandIn.Answer("KYO0001", "PAGECOUNT=12345", "PAGECOUNT=12400");
             USBPrinter kyocera = PrinterManager.getInstance().getPrinters().getByDevicePath(StandIn.Find(ipc.GetPrinters(), StandIn.Kyocera).devicePath);
-            for (int i = 0; i < 100 && kyocera.counter.printerMono != 12345; i++) Thread.Sleep(100);
+            for (int i = 0; i < 100 && kyocera.counter.printerMono != 12400; i++) Thread.Sleep(100);
             ServiceConfig.stopService();
             Thread.Sleep(1500); // a poll that had begun before the stop ends, then its printers are closed
             StandIn.Restart();
 
-            Assert.Equal(12345, kyocera.counter.printerMono);
+            Assert.Equal(12400, kyocera.counter.printerMono);
             Assert.Contains("Drucker Bewegungsdaten Aktualisierung nach Timer", TestSetup.Log());
         }
 

@@ -81,6 +81,19 @@ namespace DravoTia.server
 
             printerConfigs.save(configFile);
             printers.save(printersFile, true);
+
+            // Neue Drucker einmal vollständig abfragen (Modell, Seriennummer, Verbrauchsmaterial, Fächer)
+            foreach (USBPrinter printer in newPrinters.list)
+            {
+                try
+                {
+                    updatePrinter(printer, PrinterUpdateEnum.Full);
+                }
+                catch (Exception e)
+                {
+                    ServiceConfig.logger.LogError("Fehler bei der Aktualisierung von Drucker " + printer.printerName, e, 502);
+                }
+            }
         }
 
         // Alle verwalteten Drucker aktualisieren; ein Fehler bei einem Drucker hält die anderen nicht auf
