@@ -4,6 +4,7 @@
  * data folder. Finds new printers, polls them through PCLPrinter and removes them.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using DravoTia.printer;
@@ -83,20 +84,9 @@ namespace DravoTia.server
             printers.save(printersFile, true);
 
             // Neue Drucker einmal vollständig abfragen (Modell, Seriennummer, Verbrauchsmaterial, Fächer)
-            foreach (USBPrinter printer in newPrinters.list)
-            {
-                try
-                {
-                    updatePrinter(printer, PrinterUpdateEnum.Full);
-                }
-                catch (Exception e)
-                {
-                    ServiceConfig.logger.LogError("Fehler bei der Aktualisierung von Drucker " + printer.printerName, e, 502);
-                }
-            }
+            updatePrinters(newPrinters.list, PrinterUpdateEnum.Full);
         }
 
-        // Alle verwalteten Drucker aktualisieren; ein Fehler bei einem Drucker hält die anderen nicht auf
         public void updateLocalPrinters(PrinterUpdateEnum updateType)
         {
             USBPrinter[] current;
@@ -104,7 +94,13 @@ namespace DravoTia.server
             try { current = printers.list.ToArray(); }
             finally { printers.listLock.ExitReadLock(); }
 
-            foreach (USBPrinter printer in current)
+            updatePrinters(current, updateType);
+        }
+
+        // Die verwalteten Drucker aktualisieren; ein Fehler bei einem Drucker hält die anderen nicht auf
+        private void updatePrinters(IEnumerable<USBPrinter> list, PrinterUpdateEnum updateType)
+        {
+            foreach (USBPrinter printer in list)
             {
                 if (!printer.managed) continue;
                 try
