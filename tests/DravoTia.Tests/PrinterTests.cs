@@ -121,6 +121,7 @@ namespace DravoTia.Tests
             PrinterInfo kyocera = StandIn.Find(ipc.GetPrinters(), StandIn.Kyocera);
             USBPrinter loaded = PrinterManager.getInstance().getPrinters().getByDevicePath(kyocera.devicePath);
             Assert.Equal(12345, loaded.counter.printerMono);
+            Assert.Equal("ECOSYS P2040dn", loaded.model);
         }
 
         [Fact]

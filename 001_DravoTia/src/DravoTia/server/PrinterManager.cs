@@ -122,7 +122,14 @@ namespace DravoTia.server
             printer.updateLock.WaitOne();
             try
             {
-                if (updateType.HasFlag(PrinterUpdateEnum.Id)) PCLPrinter.getPrinterTypeAndId(printer);
+                if (updateType.HasFlag(PrinterUpdateEnum.Id))
+                {
+                    PCLPrinter.getPrinterTypeAndId(printer);
+                    // Erkannte Felder (Modell, Hersteller) in den Konfigurationseintrag, sonst überschreibt ihn der nächste Start
+                    PrinterInfo config = printerConfigs.getByDevicePath(printer.devicePath) ?? printerConfigs.getByDeviceInstanceID(printer.deviceInstanceID);
+                    config.setInfo(printer);
+                    printerConfigs.save(configFile);
+                }
                 if (updateType.HasFlag(PrinterUpdateEnum.Supplies)) PCLPrinter.getSuppliesData(printer);
                 if (updateType.HasFlag(PrinterUpdateEnum.Config)) PCLPrinter.sendConfigRequest(printer);
                 if (updateType.HasFlag(PrinterUpdateEnum.Trays)) PCLPrinter.getTraysData(printer);
