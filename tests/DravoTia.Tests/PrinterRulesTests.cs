@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Text;
+using DravoTia.calculator;
 using DravoTia.definition;
 using DravoTia.printer;
 using DravoTia.server;
@@ -73,6 +74,41 @@ namespace DravoTia.Tests
         }
 
         [Fact]
+        public void ABlockThatTakesTwoReadsIsParsedWhole()
+        {
+            StandIn.Init();
+            // a status block, then the page count, whose long answer the reader gets in two reads
+            File.WriteAllText(StandIn.Dir + "/GEN0002.txt", "> @PJL INFO PAGECOUNT\n@PJL USTATUS DEVICE\nCODE=10001\\x0C@PJL INFO PAGECOUNT\n" +
+                string.Concat(Enumerable.Repeat("NOTE=" + new string('.', 95) + "\n", 400)) + "PAGECOUNT=777\n\n");
+            var printer = new USBPrinter { printerName = "Generic", devicePath = @"\\?\USB#VID_0000&PID_0000#GEN0002#{28d78fad-5a12-11d1-ae5b-0000f803a8c2}" };
+            printer.definition = ModelDefinition.getPrinterDefinition(printer);
+            try
+            {
+                PCLPrinter.sendPCLCommand(printer, printer.definition.pagecountRequest, true, true);
+                Assert.Equal(777, printer.counter.printerMono);
+            }
+            finally
+            {
+                PCLPrinter.closePrinter(printer);
+            }
+        }
+
+        [Fact]
+        public void FormulaArgumentsSeparatedByCommasGoToTheFunction()
+        {
+            var calc = new Calculator();
+            calc.addFunction("max", new MaxFunction());
+            calc.parse("max(2, 3) + 1");
+            Assert.Equal(4, calc.calculateDbl());
+        }
+
+        private class MaxFunction : Function
+        {
+            public bool validNrOfArguments(int count) => count == 2;
+            public double calculate(double[] values) => System.Math.Max(values[0], values[1]);
+        }
+
+        [Fact]
         public void SuppliesDefinitionFallbackFollowsStatusCodeAndDisplay()
         {
             TestSetup.Init();
@@ -100,6 +136,10 @@ namespace DravoTia.Tests
             Assert.Equal(new[] { 40, 0, 100 }, printer.supplies.Select(s => s.tonerLevel));
             Assert.Equal("cyan", printer.supplies[0].tonerColorName);
             Assert.Equal("Waste Toner Box", printer.supplies[2].tonerDescription);
+            // a level the printer cannot tell, as its tray report has it too
+            KYOCERAPrinter.dispatcherEvent(new PCLRequest(printer, printer.definition.seltezoConfigRequest)
+            { responseMessage = "@PJL INFO TONER\r\nBLACK TONER LEVEL=UNKNOWN\r\nWASTE TONER LEVEL=UNKNOWN\r\n" });
+            Assert.Equal(new[] { Globals.unknownValue, Globals.unknownValue }, printer.supplies.Select(s => s.tonerLevel));
 
             KYOCERAPrinter.dispatcherEvent(new PCLRequest(printer, printer.definition.seltezoInTrayRequest)
             { responseMessage = "@PJL INFO INTRAY\r\n  NAME STATUS TYPE CAPACITY LEVEL\r\n  CASSETTE1 OPEN PLAIN 500 30%\r\n  CASSETTE2 OK PLAIN 500 NOTEMPTY\r\n  MPTRAY JAM PLAIN 100 UNKNOWN\r\n" });

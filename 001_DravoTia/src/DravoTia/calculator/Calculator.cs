@@ -65,7 +65,7 @@ namespace DravoTia.calculator
             {
                 tokens.RemoveAt(index);
                 tokens.Insert(index, newVar);
-                index = tokens.IndexOf(oldVar);
+                index = tokens.IndexOf(oldVar, index + 1);
             }
         }
 
@@ -407,7 +407,7 @@ namespace DravoTia.calculator
         }
 
         /// <summary>
-        /// Splits on whitespace, parentheses and one-character operation names; every other
+        /// Splits on whitespace, parentheses, commas and one-character operation names; every other
         /// character accumulates into a block that addBlock turns into a number or a name.
         /// </summary>
         public List<object> tokenize(string formula, bool extractVars)
@@ -436,6 +436,13 @@ namespace DravoTia.calculator
                 {
                     block = addBlock(block, parts, extractVars);
                     parts.Add(CLOSE);
+                    index++;
+                    continue;
+                }
+                if (c == ',')
+                {
+                    block = addBlock(block, parts, extractVars);
+                    parts.Add(SEPARATOR);
                     index++;
                     continue;
                 }

@@ -45,7 +45,7 @@ public class EPSONPrinter
         var tmpPrinter = message.printer;
         var messageSize = 0;
 
-        for (var i = 0; i < message.byteMessage.Length; i++)
+        for (var i = 0; i < message.byteMessage.Length - 1; i++)
         {
             if (message.byteMessage[i] != 0x0d || message.byteMessage[i + 1] != 0x0a) continue;
             messageSize = i + 2;

@@ -86,7 +86,7 @@ public class KYOCERAPrinter
                         else
                         {
                             toner = toner.Replace("%", "").Trim();
-                            newSupply.tonerLevel = Convert.ToInt32(toner);
+                            newSupply.tonerLevel = int.TryParse(toner, out var level) ? level : Globals.unknownValue;
                         }
                     }
                     else
@@ -103,7 +103,7 @@ public class KYOCERAPrinter
                         else
                         {
                             toner = toner.Replace("%", "").Trim();
-                            newSupply.tonerLevel = Convert.ToInt32(toner);
+                            newSupply.tonerLevel = int.TryParse(toner, out var level) ? level : Globals.unknownValue;
                         }
 
                         newSupply.tonerFillingTypeName = "getsUsed";

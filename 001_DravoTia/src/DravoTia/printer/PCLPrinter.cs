@@ -1,4 +1,5 @@
 using System;
+using System.Printing;
 using System.Text.RegularExpressions;
 using System.Threading;
 using DravoTia.definition;
@@ -45,6 +46,7 @@ namespace DravoTia.printer
                 printer.dispatcherEvent -= dispatcherEvent;
                 printer.dispatcherEvent -= KYOCERAPrinter.dispatcherEvent;
                 printer.ustatusEvent -= ustatusEvent;
+                printer.bdcstEvent -= EPSONPrinter.bdcstEvent;
             }
             
             printer.closePort();
@@ -194,12 +196,12 @@ namespace DravoTia.printer
             {
                 var result = sendPCLCommand(printer, printer.definition.idRequest, true, true);
                 
-                if (String.IsNullOrWhiteSpace(result.responseMessage))
+                if (String.IsNullOrWhiteSpace(result?.responseMessage))
                 {
                     result = sendPCLCommand(printer, printer.definition.idRequest, true, true);
                 }
 
-                if (!String.IsNullOrWhiteSpace(result.responseMessage))
+                if (!String.IsNullOrWhiteSpace(result?.responseMessage))
                 {
                     Regex regex = new Regex(printer.definition.rowMarker);
                     var lines = regex.Split(result.responseMessage);
@@ -603,10 +605,11 @@ namespace DravoTia.printer
 
             if (queue != null)
             {
+                PrintJobInfoCollection jobInfos = null;
                 try
                 {
                     queue.Refresh();
-                    var jobInfos = queue.GetPrintJobInfoCollection();
+                    jobInfos = queue.GetPrintJobInfoCollection();
 
                     printer.printerLock.EnterWriteLock();
                     printer.isIOActive = queue.IsIOActive;
@@ -616,8 +619,6 @@ namespace DravoTia.printer
                         printer.isPrinting |= job.IsPrinting;
                     }
 
-                    jobInfos.Dispose();
-                    
                     printer.isProcessing = queue.IsProcessing;
                     printer.isTonerEmpty = !queue.HasToner;
                     printer.isTonerLow = queue.IsTonerLow;
@@ -628,12 +629,12 @@ namespace DravoTia.printer
                     printer.isInError = queue.IsInError;
                     printer.comment = queue.Comment;
                     printer.location = queue.Location;
-                    
-                    queue.Dispose();
                 }
                 finally
                 {
-                    printer.printerLock.ExitWriteLock();
+                    if (printer.printerLock.IsWriteLockHeld) printer.printerLock.ExitWriteLock();
+                    jobInfos?.Dispose();
+                    queue.Dispose();
                 }
             }
         }

@@ -235,18 +235,19 @@ namespace DravoTia.printer
                             }
                         }
 
-                        //Kompletter Request
+                        //Komplette Requests, ein angefangener Block bleibt im Puffer
                         if (buffer.Contains("\u000C")) {
-                            var lines = buffer.Split(new string[] { "\u000C" }, StringSplitOptions.RemoveEmptyEntries);
+                            int blockEnd = buffer.LastIndexOf('\u000C');
+                            var lines = buffer.Substring(0, blockEnd).Split(new string[] { "\u000C" }, StringSplitOptions.RemoveEmptyEntries);
                             foreach (string s in lines) { 
                                 ServiceConfig.logger.LogDebug("Received PCL Block: \r\n" + s, 999);
                                 Console.Out.WriteLine("Received PCL Block: \r\n" + s);
                                 if (messageEvent != null) {
-                                    messageEvent(new MessageEvent(this, buffer));
+                                    messageEvent(new MessageEvent(this, s));
                                 }
                                 parseReqult(s);
                             }
-                            buffer = "";
+                            buffer = buffer.Substring(blockEnd + 1);
                         }
                     } else
                         Thread.Sleep(100);
@@ -254,10 +255,11 @@ namespace DravoTia.printer
                 else {
                     ServiceConfig.logger.LogError("Device: "+printerName+ " USB Readerror: "+LastError.ToString(),null,LastError);
                     ServiceConfig.logger.LogInfo("Device: "+printerName + " Reopening USB Handle",118);
+                    USBApi.CloseHandle(readhandle);
                     readhandle = USBApi.CreateFileA(devicePath, FileAccess.Read, FileShare.ReadWrite, IntPtr.Zero, FileMode.Open, 0x80u, IntPtr.Zero);
                     if (readhandle.ToInt32() == -1) {
                         ServiceConfig.logger.LogWarn("Device: "+printerName +" Reopening USB Handle failed. Stopping USBReader Thread",119);
-                        stopReader();
+                        readerRunning = false;
                     }
                 }
 
