@@ -35,7 +35,12 @@ namespace DravoTia.Tests
 
                 client.SetSyncMode(SyncModes.pushSync);
                 Assert.Equal(SyncModes.pushSync, client.GetSyncMode());
+                // the contract lets a client clear the push URL and the location with null
+                client.SetPushUrl(null);
                 client.SetPushUrl("http://localhost:8099/push/");
+                client.SetLocation(null);
+                Assert.NotNull(client.GetLocation());
+                Assert.False(ServiceConfig.syncConfig.Equals(null) || ServiceConfig.syncConfig.Equals(ServiceConfig.location));
                 client.SetDebugMode(true);
                 Assert.True(client.GetDebugMode());
                 client.SetLocation(new Location { city = "Bonn", street = "Am Hof 1" });

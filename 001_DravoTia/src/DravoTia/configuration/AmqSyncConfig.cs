@@ -34,7 +34,8 @@ namespace DravoTia.configuration
         /// </summary>
         public override bool Equals(object obj)
         {
-            AmqSyncConfig other = (AmqSyncConfig)obj;
+            AmqSyncConfig other = obj as AmqSyncConfig;
+            if (other == null) return false;
             // compare relevant fields
             if (other.dealerNo != null && this.dealerNo != null) { if (!other.dealerNo.Equals(this.dealerNo)) return false; } else return false;
             // As with the dealer number check above, a null id on either side makes the result

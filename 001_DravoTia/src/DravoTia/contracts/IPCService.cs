@@ -68,6 +68,8 @@ namespace DravoTia.contracts
 
         void IIPCService.SetLocation(Location location)
         {
+            // A null location clears it, as a missing location.xml does at the start.
+            location ??= new Location();
             ServiceConfig.location = location;
             // The timestamp is set on the instance already stored in ServiceConfig, so the
             // in-memory settings and the file carry the same value.
@@ -79,7 +81,7 @@ namespace DravoTia.contracts
         {
             // Only a different URL is saved and logged; nothing is restarted here, unlike a
             // sync-mode change.
-            if (!ServiceConfig.agentConfig.pushModeUri.Equals(pushUrl))
+            if (!string.Equals(ServiceConfig.agentConfig.pushModeUri, pushUrl))
             {
                 ServiceConfig.agentConfig.pushModeUri = pushUrl;
                 ServiceConfig.saveAgentConfiguration();
@@ -91,8 +93,9 @@ namespace DravoTia.contracts
         {
             // Equals compares only the dealer number and the master agent id, and a null on either
             // side counts as unequal. A change to the timestamps alone is therefore skipped, while
-            // a config lacking either id is always saved again.
-            if (!ServiceConfig.syncConfig.Equals(config))
+            // a config lacking either id is always saved again. A null config fails here, before
+            // anything is stored.
+            if (!config.Equals(ServiceConfig.syncConfig))
             {
                 ServiceConfig.syncConfig = config;
                 config.save<AmqSyncConfig>(ServiceConfig.printerDataPath + "/syncConfig.xml", false);
