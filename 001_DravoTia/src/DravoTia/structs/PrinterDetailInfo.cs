@@ -189,7 +189,7 @@ namespace DravoTia.structs
             }
             finally
             {
-                this.printerLock.ExitReadLock();
+                if (this.printerLock.IsReadLockHeld) this.printerLock.ExitReadLock();
 
                 if (writer != null)
                 {

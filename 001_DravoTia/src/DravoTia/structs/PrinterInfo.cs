@@ -74,6 +74,7 @@ namespace DravoTia.structs
             location = printerInfo.location;
             isPCLPrinter = printerInfo.isPCLPrinter;
             isColorPrinter = printerInfo.isColorPrinter;
+            bdc = printerInfo.bdc;
             printRate = printerInfo.printRate;
             printPagesPerMinute = printerInfo.printPagesPerMinute;
             oidDefinitionFile = printerInfo.oidDefinitionFile;
@@ -82,6 +83,7 @@ namespace DravoTia.structs
             manufacturer = printerInfo.manufacturer;
             model = printerInfo.model;
             managed = printerInfo.managed;
+            mainDeviceIndex = printerInfo.mainDeviceIndex;
         }
 
         public PrinterInfo()

@@ -225,7 +225,7 @@ namespace DravoTia.structs
             {
                 foreach (USBPrinter printer in this)
                 {
-                    printer.printerLock.ExitReadLock();
+                    if (printer.printerLock.IsReadLockHeld) printer.printerLock.ExitReadLock();
                 }
                 listLock.ExitReadLock();
                 if (xmlWriter != null) xmlWriter.Close();
