@@ -23,7 +23,7 @@ namespace DravoTia.enums {
         {
             var name = Enum.GetName(typeof(enums.TONERCOLOR), tc);
             if (name == null) //this should never happen or unit test failed
-                name = "UnknownColor";
+                name = "unknownColor";
 
             return typeof(enums.TONERCOLOR).GetField(name);
         }

@@ -17,7 +17,7 @@ public enum TONERCOLOR
     black,
     [TonerColorAttr(2, "cyan")]
     cyan,
-    [TonerColorAttr(3, "magneta")]
+    [TonerColorAttr(3, "magenta")]
     magenta,
     [TonerColorAttr(4, "yellow")]
     yellow,
