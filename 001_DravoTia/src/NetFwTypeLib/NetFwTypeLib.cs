@@ -9,8 +9,9 @@ namespace NetFwTypeLib;
 [global::System.Runtime.InteropServices.TypeIdentifier]
 public interface INetFwRules : global::System.Collections.IEnumerable
 {
+	void _VtblGap1_1();
 	/// <summary>
-	/// The runtime routes this call through COM by dispatch id 2, so the id must match the library.
+	/// The runtime calls this through the vtable slot after the Count getter that the gap stands for.
 	/// </summary>
 	[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
 	[global::System.Runtime.InteropServices.DispId(2)]
