@@ -31,6 +31,7 @@ namespace LocalAgentTray
                 Thread.Sleep(5000);
                 try { client.Open(); } catch { client = new IPCService.IPCServiceClient(); }
             }
+            client.Close();
 
             //get the initial state from the service
             try
@@ -178,10 +179,12 @@ namespace LocalAgentTray
             try
             {
                 IPCService.IPCServiceClient c = new IPCService.IPCServiceClient();
-                // The new state is the inverse of the current checkmark. initMenu then updates the
-                // checkmark to match, so repeated clicks toggle it back and forth.
-                debugLog = !trayIcon.ContextMenu.MenuItems[6 + menuOffset].Checked;
-                c.SetDebugMode(debugLog);
+                // The new state is the inverse of the current checkmark; it is kept only once the
+                // service has taken it. initMenu then updates the checkmark to match, so repeated
+                // clicks toggle it back and forth.
+                Boolean newDebugLog = !trayIcon.ContextMenu.MenuItems[6 + menuOffset].Checked;
+                c.SetDebugMode(newDebugLog);
+                debugLog = newDebugLog;
                 initMenu(c.GetSyncMode(), debugLog);
                 c.Close();
             }

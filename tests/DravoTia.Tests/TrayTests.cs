@@ -188,8 +188,8 @@ namespace DravoTia.Tests
                     Assert.False(ServiceConfig.agentConfig.logDebug);
                     Assert.False(debug.Checked);
                 }
-                // only the session of the tray's wait for the service stays open
-                Assert.Equal(1, IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                // no session of the tray stays open, not even that of its wait for the service
+                Assert.Equal(0, IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
                     .Count(c => c.RemoteEndPoint.Port == 9429 && c.State == TcpState.Established));
             }
             finally
