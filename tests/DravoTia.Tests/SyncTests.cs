@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -169,8 +170,10 @@ namespace DravoTia.Tests
             ServiceConfig.agentConfig.syncMode = SyncModes.thinAgentSync;
             ServiceConfig.agentConfig.thinAgentId = "thin-test";
             ServiceConfig.initCom();
+            Thread check = (Thread)typeof(DravoTia.thinagent.AmqManager).GetField("masterCheckThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ServiceConfig.amqManager);
             ServiceConfig.stopCom();
             Assert.Contains("Exchange of master Agent not present. Waiting for Master: absent to get ready", TestSetup.Log());
+            Assert.True(check.Join(5000)); // closing the connection ends the wait for the master
         }
 
         private class QueueProbe : DravoTia.thinagent.ThinAgentSyncQueue

@@ -268,6 +268,11 @@ namespace DravoTia.thinagent
 
         public void closeConnection()
         {
+            if (masterCheckThread != null)
+            {
+                masterCheckThread.Abort();
+                masterCheckThread = null;
+            }
             if (outQueue != null)
             {
                 outQueue.stopMessageQueue();
