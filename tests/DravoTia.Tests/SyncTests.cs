@@ -176,6 +176,30 @@ namespace DravoTia.Tests
             Assert.True(check.Join(5000)); // closing the connection ends the wait for the master
         }
 
+        private class ConnectionProbe : DravoTia.thinagent.AmqConnection
+        {
+            public static int Port { set { factory.Port = value; } }
+        }
+
+        [Fact]
+        public void ThinAgent_ConnectAgainKeepsOneConnectionAndTheStoredConfig()
+        {
+            TestSetup.Init();
+            ConnectionProbe probe = new ConnectionProbe();
+            AmqConfig config = new AmqConfig { PortNumberSSLFallback = 5671 };
+            probe.connect(config, "thin-test", "LocalAgent", "T", "1");
+            IConnection first = probe.getConnection();
+            probe.connect(config, "thin-test", "LocalAgent", "T", "1");
+            probe.disconnect();
+            Assert.False(first.IsOpen);
+
+            // no config given and the port fails: the fallback port of the stored config is tried
+            ConnectionProbe.Port = FreePort();
+            probe.connect(null, "thin-test", "LocalAgent", "T", "1");
+            Assert.True(probe.isConnected());
+            probe.disconnect();
+        }
+
         private class QueueProbe : DravoTia.thinagent.ThinAgentSyncQueue
         {
             public QueueProbe() : base("T", "master1", "thin-test", ServiceConfig.logger) { }

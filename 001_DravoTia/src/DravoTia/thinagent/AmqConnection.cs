@@ -73,6 +73,11 @@ namespace DravoTia.thinagent
                 factory.Ssl.ServerName = config.HostName;
             }
 
+            if (isConnected())
+            {
+                return true;
+            }
+
             try
             {
                 factory.ClientProvidedName = "LansaDex "+clientType+" Version: "+version+" - " + dealerNo + "_" + clientId;
@@ -81,10 +86,10 @@ namespace DravoTia.thinagent
             }
             catch (Exception e)
             {
-                if (config.UseSSL)
+                if (this.config.UseSSL)
                 {
                     // maybe the upgraded port has not been configured, so I will try again on the default ssl port
-                    factory.Port = config.PortNumberSSLFallback;
+                    factory.Port = this.config.PortNumberSSLFallback;
                     connection = factory.CreateConnection();
                 }
                 else
