@@ -125,6 +125,7 @@ namespace DravoTia.thinagent
 
             closeConnection();
             init(agid, amqConfig);
+            nofinalize = false;
         }
 
         public void startMasterCheck()
