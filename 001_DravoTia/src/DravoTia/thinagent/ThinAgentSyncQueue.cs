@@ -130,11 +130,12 @@ namespace DravoTia.thinagent
         {
             try
             {
-                Stream stream = File.Open(ServiceConfig.printerDataPath + "/thinQueue.obj", FileMode.Create);
-                DataContractSerializer serializer = createQueueSerializer();
+                using (Stream stream = File.Open(ServiceConfig.printerDataPath + "/thinQueue.obj", FileMode.Create))
+                {
+                    DataContractSerializer serializer = createQueueSerializer();
 
-                serializer.WriteObject(stream, messageQueue.ToArray());
-                stream.Close();
+                    serializer.WriteObject(stream, messageQueue.ToArray());
+                }
             }
             catch (Exception ex)
             {
@@ -148,15 +149,17 @@ namespace DravoTia.thinagent
             {
                 try
                 {
-                    Stream stream = File.Open(ServiceConfig.printerDataPath + "/thinQueue.obj", FileMode.Open);
-                    DataContractSerializer serializer = createQueueSerializer();
+                    using (Stream stream = File.Open(ServiceConfig.printerDataPath + "/thinQueue.obj", FileMode.Open))
+                    {
+                        DataContractSerializer serializer = createQueueSerializer();
 
-                    object[] messages = (object[])serializer.ReadObject(stream);
-                    messageQueue = new ConcurrentQueue<Object>(messages);
-                    stream.Close();
+                        object[] messages = (object[])serializer.ReadObject(stream);
+                        messageQueue = new ConcurrentQueue<Object>(messages);
+                    }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    logger.LogError("Failed to Load Message Queue", ex, LogCategory.REMOTEREQUEST);
                     messageQueue = new ConcurrentQueue<Object>();
                 }
             }
