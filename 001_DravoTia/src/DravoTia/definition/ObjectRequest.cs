@@ -1476,7 +1476,6 @@ namespace DravoTia.definition
             returnValue = returnValue.ReplaceI("internet.", "1.");
             returnValue = returnValue.ReplaceI("private.", "4.");
             returnValue = returnValue.ReplaceI("enterprises.", "1.");
-            returnValue = returnValue.ReplaceI("system", ".1.3.6.1.2.1.1");
             returnValue = returnValue.ReplaceI("sysDescr", "1");
             returnValue = returnValue.ReplaceI("sysObjectID", "2");
             returnValue = returnValue.ReplaceI("sysUpTime", "3");
@@ -1493,16 +1492,17 @@ namespace DravoTia.definition
             returnValue = returnValue.ReplaceI("hrSystemNumUsers", "5");
             returnValue = returnValue.ReplaceI("hrSystemProcesses", "6");
             returnValue = returnValue.ReplaceI("hrSystemMaxProcesses", "7");
+            returnValue = returnValue.ReplaceI("system", ".1.3.6.1.2.1.1");
             returnValue = returnValue.ReplaceI("hrStorage.", "2.");
             returnValue = returnValue.ReplaceI("hrStorageTypes", "1");
             returnValue = returnValue.ReplaceI("hrStorageOther", "1");
+            returnValue = returnValue.ReplaceI("hrStorageRamDisk", "8");
             returnValue = returnValue.ReplaceI("hrStorageRam", "2");
             returnValue = returnValue.ReplaceI("hrStorageVirtualMemory", "3");
             returnValue = returnValue.ReplaceI("hrStorageFixedDisk", "4");
             returnValue = returnValue.ReplaceI("hrStorageRemovableDisk", "5");
             returnValue = returnValue.ReplaceI("hrStorageFloppyDisk", "6");
             returnValue = returnValue.ReplaceI("hrStorageCompactDisc", "7");
-            returnValue = returnValue.ReplaceI("hrStorageRamDisk ", "8");
             returnValue = returnValue.ReplaceI("hrMemorySize", "2");
             returnValue = returnValue.ReplaceI("hrStorageTable", "3");
             returnValue = returnValue.ReplaceI("hrStorageEntry", "1");
@@ -1628,7 +1628,7 @@ namespace DravoTia.definition
             returnValue = returnValue.ReplaceI("prtGeneral.", "5.");
             returnValue = returnValue.ReplaceI("prtGeneralTable", "1");
             returnValue = returnValue.ReplaceI("prtGeneralEntry", "1");
-            returnValue = returnValue.ReplaceI("prtGeneralConfigChanges ", "1");
+            returnValue = returnValue.ReplaceI("prtGeneralConfigChanges", "1");
             returnValue = returnValue.ReplaceI("prtGeneralCurrentLocalization", "2");
             returnValue = returnValue.ReplaceI("prtGeneralReset", "3");
             returnValue = returnValue.ReplaceI("prtGeneralCurrentOperator.", "4.");
@@ -1757,7 +1757,7 @@ namespace DravoTia.definition
             returnValue = returnValue.ReplaceI("prtMarkerColorantTonality", "5");
             returnValue = returnValue.ReplaceI("prtMediaPath.", "13.");
             returnValue = returnValue.ReplaceI("prtMediaPathTable", "4");
-            returnValue = returnValue.ReplaceI("prtMediaPathEntry ", "1");
+            returnValue = returnValue.ReplaceI("prtMediaPathEntry", "1");
             returnValue = returnValue.ReplaceI("prtMediaPathIndex", "1");
             returnValue = returnValue.ReplaceI("prtMediaPathMaxSpeedPrintUnit", "2");
             returnValue = returnValue.ReplaceI("prtMediaPathMediaSizeUnit", "3");
@@ -1781,7 +1781,7 @@ namespace DravoTia.definition
             returnValue = returnValue.ReplaceI("prtChannelIfIndex", "7");
             returnValue = returnValue.ReplaceI("prtChannelStatus", "8");
             returnValue = returnValue.ReplaceI("prtInterpreter.", "15.");
-            returnValue = returnValue.ReplaceI("prtInterpreter", "1");
+            returnValue = returnValue.ReplaceI("prtInterpreterTable", "1");
             returnValue = returnValue.ReplaceI("prtInterpreterEntry", "1");
             returnValue = returnValue.ReplaceI("prtInterpreterIndex", "1");
             returnValue = returnValue.ReplaceI("prtInterpreterLangFamily", "2");
@@ -1803,12 +1803,13 @@ namespace DravoTia.definition
             returnValue = returnValue.ReplaceI("prtConsoleLights.", "17.");
             returnValue = returnValue.ReplaceI("prtConsoleLightTable", "6");
             returnValue = returnValue.ReplaceI("prtConsoleLightEntry", "1");
-            returnValue = returnValue.ReplaceI("prtConsoleLightIndex ", "1");
+            returnValue = returnValue.ReplaceI("prtConsoleLightIndex", "1");
             returnValue = returnValue.ReplaceI("prtConsoleOnTime", "2");
             returnValue = returnValue.ReplaceI("prtConsoleOffTime", "3");
             returnValue = returnValue.ReplaceI("prtConsoleColor", "4");
             returnValue = returnValue.ReplaceI("prtConsoleDescription", "5");
             returnValue = returnValue.ReplaceI("prtAlert.", "18.");
+            returnValue = returnValue.ReplaceI("prtAlertTableGroup", "17");
             returnValue = returnValue.ReplaceI("prtAlertTable", "1");
             returnValue = returnValue.ReplaceI("prtAlertEntry", "1");
             returnValue = returnValue.ReplaceI("prtAlertIndex", "1");
@@ -1819,6 +1820,7 @@ namespace DravoTia.definition
             returnValue = returnValue.ReplaceI("prtAlertLocation", "6");
             returnValue = returnValue.ReplaceI("prtAlertCode", "7");
             returnValue = returnValue.ReplaceI("prtAlertDescription", "8");
+            returnValue = returnValue.ReplaceI("prtAlertTimeGroup", "18");
             returnValue = returnValue.ReplaceI("prtAlertTime", "9");
             returnValue = returnValue.ReplaceI("prtAlertAllEvents", "19");
             returnValue = returnValue.ReplaceI("printerV1Alert", "2");
@@ -1843,8 +1845,6 @@ namespace DravoTia.definition
             returnValue = returnValue.ReplaceI("prtChannelGroup", "14");
             returnValue = returnValue.ReplaceI("prtInterpreterGroup", "15");
             returnValue = returnValue.ReplaceI("prtConsoleGroup", "16");
-            returnValue = returnValue.ReplaceI("prtAlertTableGroup", "17");
-            returnValue = returnValue.ReplaceI("prtAlertTimeGroup", "18");
             returnValue = returnValue.ReplaceI("interfaces.", ".1.3.6.1.2.1.2.");
             returnValue = returnValue.ReplaceI("ifExtensions", "6");
             returnValue = returnValue.ReplaceI("ifExtnsTable", "1");
