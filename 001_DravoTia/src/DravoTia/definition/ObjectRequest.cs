@@ -451,7 +451,15 @@ namespace DravoTia.definition
 
             ObjectRequestResult result = null;
 
-            printer.inputTrays.Clear();
+            try
+            {
+                printer.printerLock.EnterWriteLock();
+                printer.inputTrays.Clear();
+            }
+            finally
+            {
+                printer.printerLock.ExitWriteLock();
+            }
             for (int i = 1; i <= 10; ++i)
             {
                 result = sendRequest(printer, printer.oidDefault.oidInputTrayType, Globals.unset, i);
@@ -769,7 +777,15 @@ namespace DravoTia.definition
 
             ObjectRequestResult result = null;
 
-            printer.outputTrays.Clear();
+            try
+            {
+                printer.printerLock.EnterWriteLock();
+                printer.outputTrays.Clear();
+            }
+            finally
+            {
+                printer.printerLock.ExitWriteLock();
+            }
             for (int i = 1; i <= 10; ++i)
             {
                 result = sendRequest(printer, printer.oidDefault.oidOutputTrayType, Globals.unset, i);
@@ -1072,7 +1088,15 @@ namespace DravoTia.definition
 
             ObjectRequestResult result = null;
 
-            printer.supplies.Clear();
+            try
+            {
+                printer.printerLock.EnterWriteLock();
+                printer.supplies.Clear();
+            }
+            finally
+            {
+                printer.printerLock.ExitWriteLock();
+            }
             for (int i = 1; i <= 20; ++i)
             {
                 result = sendRequest(printer, printer.oidDefault.oidTonerTyp, Globals.unset, i);
@@ -1233,7 +1257,15 @@ namespace DravoTia.definition
 
             ObjectRequestResult result = null;
 
-            printer.alerts.Clear();
+            try
+            {
+                printer.printerLock.EnterWriteLock();
+                printer.alerts.Clear();
+            }
+            finally
+            {
+                printer.printerLock.ExitWriteLock();
+            }
             result = sendRequest(printer, printer.oidDefault.oidPrtAlertEvents, Globals.unset, 0);
             if (result.status == 0 && result.getInt() != Globals.unset)
             {
