@@ -125,6 +125,17 @@ namespace DravoTia.Tests
         }
 
         [Fact]
+        public void SuppliesDefinitionComesFromTheConfiguredSuppliesFile()
+        {
+            TestSetup.Init();
+            // a mono printer set to the colour supplies file, its device definition file another one
+            var printer = new USBPrinter { manufacturer = "EPSON", deviceDefinitionFile = "EPSON/generic", deviceSuppliesFile = "color" };
+            PCLPrinter.getSuppliesLevel(printer);
+            Assert.Equal("color", printer.detectedSuppliesFile);
+            Assert.Equal(4, printer.supplies.Count);
+        }
+
+        [Fact]
         public void KyoceraSeltezoAnswersGiveTonerAndInputTrays()
         {
             TestSetup.Init();

@@ -334,9 +334,9 @@ namespace DravoTia.definition
 
             string path = ServiceConfig.suppliesDataPath;
 
-            if (!string.IsNullOrEmpty(printer.deviceDefinitionFile) && File.Exists(path + "/" + printer.deviceDefinitionFile + ".xml"))
+            if (!string.IsNullOrEmpty(printer.deviceSuppliesFile) && File.Exists(path + "/" + printer.deviceSuppliesFile + ".xml"))
             {
-                definitionFile = path + "/" + printer.deviceDefinitionFile + ".xml";
+                definitionFile = path + "/" + printer.deviceSuppliesFile + ".xml";
                 definitionReference = printer.deviceSuppliesFile;
             }
 
