@@ -122,7 +122,7 @@ namespace DravoTia.definition
         public string valueDeviceTypePrinter;
 
         public void save(string filename) { 
-            FileStream fsWrite = new FileStream(filename, System.IO.FileMode.Create, FileAccess.Write);
+            using FileStream fsWrite = new FileStream(filename, System.IO.FileMode.Create, FileAccess.Write);
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(DefaultDefinitionOid));
 
             xmlSerializer.Serialize(fsWrite, this);
@@ -133,10 +133,10 @@ namespace DravoTia.definition
         }
 
         public void saveCr(string filename) { 
-            FileStream fsWrite = new FileStream(filename, System.IO.FileMode.Create, FileAccess.Write);
+            using FileStream fsWrite = new FileStream(filename, System.IO.FileMode.Create, FileAccess.Write);
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(DefaultDefinitionOid));
 
-            CryptoStream theStream = getCryptStream(fsWrite);
+            using CryptoStream theStream = getCryptStream(fsWrite);
             xmlSerializer.Serialize(theStream, this);
             theStream.FlushFinalBlock();
 
@@ -148,7 +148,7 @@ namespace DravoTia.definition
         }
 
         public static DefaultDefinitionOid load(string filename) {
-            FileStream fsWrite = new FileStream(filename, System.IO.FileMode.Open, FileAccess.Read);
+            using FileStream fsWrite = new FileStream(filename, System.IO.FileMode.Open, FileAccess.Read);
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(DefaultDefinitionOid));
             DefaultDefinitionOid result = (DefaultDefinitionOid)xmlSerializer.Deserialize(fsWrite);
 
@@ -161,7 +161,7 @@ namespace DravoTia.definition
         }
 
         public static DefaultDefinitionOid loadCr(string filename) {
-            FileStream fsWrite = new FileStream(filename, System.IO.FileMode.Open, FileAccess.Read);
+            using FileStream fsWrite = new FileStream(filename, System.IO.FileMode.Open, FileAccess.Read);
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(DefaultDefinitionOid));
             DefaultDefinitionOid result = (DefaultDefinitionOid)xmlSerializer.Deserialize(getDecryptStream(fsWrite));
 

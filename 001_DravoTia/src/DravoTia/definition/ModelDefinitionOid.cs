@@ -51,7 +51,7 @@ namespace DravoTia.definition
 
         public void save(string filename)
         {
-            FileStream strm = new FileStream(filename, FileMode.Create, FileAccess.Write);
+            using FileStream strm = new FileStream(filename, FileMode.Create, FileAccess.Write);
             
             XmlSerializer serializer = new XmlSerializer(typeof(ModelDefinitionOid));
 
@@ -66,11 +66,11 @@ namespace DravoTia.definition
 
         public void saveCr(string filename)
         {
-            FileStream strm = new FileStream(filename, FileMode.Create, FileAccess.Write);
+            using FileStream strm = new FileStream(filename, FileMode.Create, FileAccess.Write);
 
             XmlSerializer serializer = new XmlSerializer(typeof(ModelDefinitionOid));
 
-            CryptoStream cryptoStream = getCryptStream(strm);
+            using CryptoStream cryptoStream = getCryptStream(strm);
 
             serializer.Serialize(cryptoStream, this);
 
@@ -90,7 +90,7 @@ namespace DravoTia.definition
 
         public static ModelDefinitionOid load(string filename)
         {
-            FileStream strm = new FileStream(filename, FileMode.Open, FileAccess.Read);
+            using FileStream strm = new FileStream(filename, FileMode.Open, FileAccess.Read);
 
             XmlSerializer serializer = new XmlSerializer(typeof(ModelDefinitionOid));
 
@@ -107,7 +107,7 @@ namespace DravoTia.definition
 
         public static ModelDefinitionOid loadCr(string filename)
         {
-            FileStream strm = new FileStream(filename, FileMode.Open, FileAccess.Read);
+            using FileStream strm = new FileStream(filename, FileMode.Open, FileAccess.Read);
 
             XmlSerializer serializer = new XmlSerializer(typeof(ModelDefinitionOid));
             
@@ -207,7 +207,7 @@ namespace DravoTia.definition
 
         protected static SuppliesDefinition loadDefinition(string filename)
         {
-            FileStream strm = new FileStream(filename, FileMode.Open, FileAccess.Read);
+            using FileStream strm = new FileStream(filename, FileMode.Open, FileAccess.Read);
 
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.CheckCharacters = false;
@@ -229,7 +229,7 @@ namespace DravoTia.definition
 
         public static SuppliesDefinition loadDefinitionCr(string filename)
         {
-            FileStream strm = new FileStream(filename, FileMode.Open, FileAccess.Read);
+            using FileStream strm = new FileStream(filename, FileMode.Open, FileAccess.Read);
 
             XmlSerializer serializer = new XmlSerializer(typeof(SuppliesDefinition));
 
@@ -251,7 +251,7 @@ namespace DravoTia.definition
 
         public void saveDefinition(string filename)
         {
-            FileStream strm = new FileStream(filename, FileMode.Create, FileAccess.Write);
+            using FileStream strm = new FileStream(filename, FileMode.Create, FileAccess.Write);
 
             XmlSerializer serializer = new XmlSerializer(this.GetType());
 
@@ -272,11 +272,11 @@ namespace DravoTia.definition
 
         public void saveDefinitionCr(string filename)
         {
-            FileStream strm = new FileStream(filename, FileMode.Create, FileAccess.Write);
+            using FileStream strm = new FileStream(filename, FileMode.Create, FileAccess.Write);
 
             XmlSerializer serializer = new XmlSerializer(typeof(SuppliesDefinition));
 
-            CryptoStream cryptoStream = getCryptStream(strm);
+            using CryptoStream cryptoStream = getCryptStream(strm);
 
             XmlWriterSettings settings = new XmlWriterSettings();
             settings.CheckCharacters = false;
@@ -422,7 +422,7 @@ namespace DravoTia.definition
 
         protected static ModelDefinition loadDefinition(string filename)
         {
-            FileStream strm = new FileStream(filename, FileMode.Open, FileAccess.Read);
+            using FileStream strm = new FileStream(filename, FileMode.Open, FileAccess.Read);
 
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.CheckCharacters = false;
@@ -445,7 +445,7 @@ namespace DravoTia.definition
 
         public static ModelDefinition loadDefinitionCr(string filename)
         {
-            FileStream strm = new FileStream(filename, FileMode.Open, FileAccess.Read);
+            using FileStream strm = new FileStream(filename, FileMode.Open, FileAccess.Read);
 
             XmlSerializer serializer = new XmlSerializer(typeof(ModelDefinition));
 
@@ -468,7 +468,7 @@ namespace DravoTia.definition
 
         public void saveDefinition(string filename)
         {
-            FileStream strm = new FileStream(filename, FileMode.Create, FileAccess.Write);
+            using FileStream strm = new FileStream(filename, FileMode.Create, FileAccess.Write);
 
             XmlSerializer serializer = new XmlSerializer(this.GetType());
 
@@ -488,11 +488,11 @@ namespace DravoTia.definition
 
         public void saveDefinitionCr(string filename)
         {
-            FileStream strm = new FileStream(filename, FileMode.Create, FileAccess.Write);
+            using FileStream strm = new FileStream(filename, FileMode.Create, FileAccess.Write);
 
             XmlSerializer serializer = new XmlSerializer(typeof(ModelDefinition));
 
-            CryptoStream cryptoStream = getCryptStream(strm);
+            using CryptoStream cryptoStream = getCryptStream(strm);
 
             XmlWriterSettings settings = new XmlWriterSettings();
             settings.CheckCharacters = false;
@@ -641,7 +641,7 @@ namespace DravoTia.definition
 
         protected static T loadDefinition<T>(string path, System.Type type)
         {
-            FileStream strm = new FileStream(path, FileMode.Open, FileAccess.Read);
+            using FileStream strm = new FileStream(path, FileMode.Open, FileAccess.Read);
 
             XmlSerializer serializer = new XmlSerializer(type);
 
@@ -658,7 +658,7 @@ namespace DravoTia.definition
 
         public void saveDefinition(string path)
         {
-            FileStream strm = new FileStream(path, FileMode.Create, FileAccess.Write);
+            using FileStream strm = new FileStream(path, FileMode.Create, FileAccess.Write);
 
             XmlSerializer serializer = new XmlSerializer(this.GetType());
 
