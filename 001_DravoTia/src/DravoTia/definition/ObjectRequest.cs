@@ -1408,7 +1408,7 @@ namespace DravoTia.definition
                     PCLRequest _result = null;
 
                     _result = PCLPrinter.sendPCLCommand(printer, printer.definition.objectRequest, _requestData, _responseMarker, true, true, true);
-                    ObjectRequestResult variableResult = handleResult(_result.responseMessage, printer, defaultValue);
+                    ObjectRequestResult variableResult = handleResult(_result?.responseMessage, printer, defaultValue);
 
                     if (variableResult.type == 4)
                     {
@@ -1453,7 +1453,7 @@ namespace DravoTia.definition
                 PCLRequest _result = null;
 
                 _result = PCLPrinter.sendPCLCommand(printer, printer.definition.objectRequest, _requestData, _responseMarker, true, true, true);
-                ObjectRequestResult requestResult = handleResult(_result.responseMessage, printer, defaultValue);
+                ObjectRequestResult requestResult = handleResult(_result?.responseMessage, printer, defaultValue);
 
                 if (requestResult.type == 4)
                 {
