@@ -130,12 +130,11 @@ namespace DravoTia.thinagent
         {
             try
             {
-                using (Stream stream = File.Open(ServiceConfig.printerDataPath + "/thinQueue.obj", FileMode.Create))
-                {
-                    DataContractSerializer serializer = createQueueSerializer();
+                using Stream stream = File.Open(ServiceConfig.printerDataPath + "/thinQueue.obj", FileMode.Create);
+                DataContractSerializer serializer = createQueueSerializer();
 
-                    serializer.WriteObject(stream, messageQueue.ToArray());
-                }
+                serializer.WriteObject(stream, messageQueue.ToArray());
+                stream.Close();
             }
             catch (Exception ex)
             {
@@ -149,13 +148,12 @@ namespace DravoTia.thinagent
             {
                 try
                 {
-                    using (Stream stream = File.Open(ServiceConfig.printerDataPath + "/thinQueue.obj", FileMode.Open))
-                    {
-                        DataContractSerializer serializer = createQueueSerializer();
+                    using Stream stream = File.Open(ServiceConfig.printerDataPath + "/thinQueue.obj", FileMode.Open);
+                    DataContractSerializer serializer = createQueueSerializer();
 
-                        object[] messages = (object[])serializer.ReadObject(stream);
-                        messageQueue = new ConcurrentQueue<Object>(messages);
-                    }
+                    object[] messages = (object[])serializer.ReadObject(stream);
+                    messageQueue = new ConcurrentQueue<Object>(messages);
+                    stream.Close();
                 }
                 catch (Exception ex)
                 {
