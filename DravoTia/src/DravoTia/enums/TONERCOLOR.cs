@@ -1,62 +1,55 @@
-using System;
+/*
+ * Each toner color carries a numeric code and a display color through its attribute. The code
+ * differs from the enum value: unknownColor has enum value 0 but code -2, and black has value 3
+ * but code 1. Display strings repeat, so a string does not map back to one member.
+ */
+namespace DravoTia.enums;
 
-namespace DravoTia.enums {
-    public class TonerColorAttr : Attribute
-    {        
-        public int Value { get; private set; }
-        public string WebColor { get; private set; }
-        public TonerColorAttr(int value, string color)
-        {
-            Value = value;        		
-            WebColor = color;
-        }
-    } 
+public enum TONERCOLOR
+{
+    [TonerColorAttr(-2, "unknown")]
+    unknownColor,
+    [TonerColorAttr(-1, "unknown")]
+    unset,
+    [TonerColorAttr(0, "unknown")]
+    unknown,
+    [TonerColorAttr(1, "black")]
+    black,
+    [TonerColorAttr(2, "cyan")]
+    cyan,
+    [TonerColorAttr(3, "magenta")]
+    magenta,
+    [TonerColorAttr(4, "yellow")]
+    yellow,
+    [TonerColorAttr(5, "white")]
+    white,
+    [TonerColorAttr(6, "red")]
+    red,
+    [TonerColorAttr(7, "green")]
+    green,
+    [TonerColorAttr(8, "blue")]
+    blue,
+    [TonerColorAttr(9, "black")]
+    photoBlack,
+    [TonerColorAttr(10, "black")]
+    matteBlack,
+    /// <summary>
+    /// The light shades use hex color strings instead of color names.
+    /// </summary>
+    [TonerColorAttr(11, "#E0FFFF")]
+    lightCyan,
+    [TonerColorAttr(12, "#FFE0FF")]
+    lightMagenta,
+    [TonerColorAttr(13, "#FFFFE0")]
+    lightYellow,
+    [TonerColorAttr(14, "lightgray")]
+    lightGray,
+    [TonerColorAttr(15, "black")]
+    mattBlack,
 
-    public static class TonerColor {       
-
-        private static TonerColorAttr GetAttr(enums.TONERCOLOR tc)
-        {
-            return (TonerColorAttr)Attribute.GetCustomAttribute(GetFieldInfo(tc), typeof(TonerColorAttr));
-        }
-
-        private static System.Reflection.FieldInfo GetFieldInfo(enums.TONERCOLOR tc)
-        {
-            var name = Enum.GetName(typeof(enums.TONERCOLOR), tc);
-            if (name == null) //this should never happen or unit test failed
-                name = "unknownColor";
-
-            return typeof(enums.TONERCOLOR).GetField(name);
-        }
-
-        public static TONERCOLOR get(int tc) {
-            TONERCOLOR result = TONERCOLOR.unknownColor; // Nicht gefunden Rückfallende
-            string[] TonerColorEntries = Enum.GetNames(typeof(TONERCOLOR));
-
-            for (int i = 0; i < TonerColorEntries.Length; i++) {
-                TonerColorAttr checkColors = (TonerColorAttr)Attribute.GetCustomAttribute(typeof(TONERCOLOR).GetField(TonerColorEntries[i]), typeof(TonerColorAttr));
-                if (checkColors.Value==tc) result = (TONERCOLOR)(Enum.Parse(typeof(TONERCOLOR), TonerColorEntries[i]));
-            }
-            return result;
-        }
-
-        public static string getName(int tc) {
-            string result = "unknownColor"; // Nicht gefunden Rückfallende
-            string[] TonerColorEntries = Enum.GetNames(typeof(TONERCOLOR));
-
-            for (int i = 0; i < TonerColorEntries.Length; i++) {
-                TonerColorAttr checkColors = (TonerColorAttr)Attribute.GetCustomAttribute(typeof(TONERCOLOR).GetField(TonerColorEntries[i]), typeof(TonerColorAttr));
-                if (checkColors.Value==tc) result = TonerColorEntries[i];
-            }
-            return result;
-        }
-
-        public static int getValue(TONERCOLOR tc)
-        {
-            return GetAttr(tc).Value;
-        }
-
-        public static int getValue(string name) {
-            return ((TonerColorAttr)Attribute.GetCustomAttribute(typeof(TONERCOLOR).GetField(name), typeof(TonerColorAttr))).Value;
-        }
-    }
+    /// <summary>
+    /// The code 99 is not the enum value, which is 18.
+    /// </summary>
+    [TonerColorAttr(99, "other")]
+    other
 }
