@@ -725,7 +725,7 @@ namespace DravoTia.printer
                         {
                             if (!printer.isColorPrinter)
                             {
-                                supply.tonerLevel = -4;
+                                supply.tonerLevel = Globals.tonerLow;
                             }
                             else if (printer.statusCode == 10006 && !String.IsNullOrWhiteSpace(supply.tonerLowPattern))
                             {
@@ -733,22 +733,22 @@ namespace DravoTia.printer
 
                                 if (!String.IsNullOrWhiteSpace(printer.displayLine1) && tonerLowPattern.IsMatch(printer.displayLine1))
                                 {
-                                    supply.tonerLevel = -4;
+                                    supply.tonerLevel = Globals.tonerLow;
                                 }
 
                                 if (!String.IsNullOrWhiteSpace(printer.displayLine2) && tonerLowPattern.IsMatch(printer.displayLine2))
                                 {
-                                    supply.tonerLevel = -4;
+                                    supply.tonerLevel = Globals.tonerLow;
                                 }
 
                                 if (!String.IsNullOrWhiteSpace(printer.displayLine3) && tonerLowPattern.IsMatch(printer.displayLine3))
                                 {
-                                    supply.tonerLevel = -4;
+                                    supply.tonerLevel = Globals.tonerLow;
                                 }
 
                                 if (!String.IsNullOrWhiteSpace(printer.displayLine4) && tonerLowPattern.IsMatch(printer.displayLine4))
                                 {
-                                    supply.tonerLevel = -4;
+                                    supply.tonerLevel = Globals.tonerLow;
                                 }
                             }
                         }
@@ -756,7 +756,7 @@ namespace DravoTia.printer
                         {
                             if (!printer.isColorPrinter)
                             {
-                                supply.tonerLevel = -5;
+                                supply.tonerLevel = Globals.tonerEmpty;
                             }
                             else if (printer.statusCode == 10300 && !String.IsNullOrWhiteSpace(supply.tonerEmptyPattern))
                             {
@@ -764,22 +764,22 @@ namespace DravoTia.printer
                                 
                                 if (!String.IsNullOrWhiteSpace(printer.displayLine1) && tonerEmptyPattern.IsMatch(printer.displayLine1))
                                 {
-                                    supply.tonerLevel = -5;
+                                    supply.tonerLevel = Globals.tonerEmpty;
                                 }
 
                                 if (!String.IsNullOrWhiteSpace(printer.displayLine2) && tonerEmptyPattern.IsMatch(printer.displayLine2))
                                 {
-                                    supply.tonerLevel = -5;
+                                    supply.tonerLevel = Globals.tonerEmpty;
                                 }
 
                                 if (!String.IsNullOrWhiteSpace(printer.displayLine3) && tonerEmptyPattern.IsMatch(printer.displayLine3))
                                 {
-                                    supply.tonerLevel = -5;
+                                    supply.tonerLevel = Globals.tonerEmpty;
                                 }
 
                                 if (!String.IsNullOrWhiteSpace(printer.displayLine4) && tonerEmptyPattern.IsMatch(printer.displayLine4))
                                 {
-                                    supply.tonerLevel = -5;
+                                    supply.tonerLevel = Globals.tonerEmpty;
                                 }
                             }
                         }
@@ -787,35 +787,35 @@ namespace DravoTia.printer
                         {
                             if (printer.isTonerLow)
                             {
-                                supply.tonerLevel = -4;
+                                supply.tonerLevel = Globals.tonerLow;
                             }
                             else if (printer.isTonerEmpty)
                             {
-                                supply.tonerLevel = -5;
+                                supply.tonerLevel = Globals.tonerEmpty;
                             }
                             else
                             {
-                                supply.tonerLevel = -3;
+                                supply.tonerLevel = Globals.ok;
                             }
                         }
                         else
                         {
-                            supply.tonerLevel = -3;
+                            supply.tonerLevel = Globals.ok;
                         }
 
                         switch (supply.tonerLevel)
                         {
-                            case -3:
+                            case Globals.ok:
                                 supply.isTonerLevelEmpty = false;
                                 supply.isTonerLevelLow = false;
                                 break;
 
-                            case -4:
+                            case Globals.tonerLow:
                                 supply.isTonerLevelEmpty = false;
                                 supply.isTonerLevelLow = true;
                                 break;
 
-                            case -5:
+                            case Globals.tonerEmpty:
                                 supply.isTonerLevelEmpty = true;
                                 supply.isTonerLevelLow = true;
                                 break;

@@ -24,9 +24,9 @@ namespace DravoTia.structs
 
         public Boolean isColorant;
 
-        public Int32 tonerMaxLevel = -2;
+        public Int32 tonerMaxLevel = Globals.unknownValue;
 
-        public Int32 tonerLevel = -3;
+        public Int32 tonerLevel = Globals.ok;
 
         public string tonerColorName = "";
 

@@ -333,7 +333,7 @@ namespace DravoTia.thinagent
                 deviceData.deviceId = device.deviceInstanceID;
                 deviceData.syncTimestamp = syncTimeStamp;
                 deviceData.deviceSerial = device.serialNo;
-                device.deviceType = 9;
+                device.deviceType = (int)structs.DeviceTypes.SCPushLocalAgent;
                 deviceData.localAgentDeviceData = device;
                 deviceData.agentLocation = ServiceConfig.location;
                 sendDeviceData(deviceData);
@@ -362,7 +362,7 @@ namespace DravoTia.thinagent
                     deviceData.deviceId = device.deviceInstanceID;
                     deviceData.syncTimestamp = syncTimeStamp;
                     deviceData.deviceSerial = device.serialNo;
-                    device.deviceType = 9;
+                    device.deviceType = (int)structs.DeviceTypes.SCPushLocalAgent;
                     deviceData.localAgentDeviceData = device;
                     deviceData.agentLocation = ServiceConfig.location;
                     sendDeviceData(deviceData);
