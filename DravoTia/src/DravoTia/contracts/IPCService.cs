@@ -102,8 +102,7 @@ namespace DravoTia.contracts
 
                 // The queue manager (only the thinAgent mode runs one) is reinitialised with a
                 // fresh AmqConfig that holds its built-in connection defaults.
-                AmqConfig amqConfig = new AmqConfig();
-                ServiceConfig.amqManager?.reinit(amqConfig);
+                ServiceConfig.amqManager?.reinit(new AmqConfig());
             }
         }
 

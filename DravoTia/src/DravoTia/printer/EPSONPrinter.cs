@@ -37,7 +37,6 @@ public class EPSONPrinter
 
     private static void parseEpsonBDCST1(MessageEvent? message)
     {
-        var tmpPrinter = message.printer;
     }
 
     private static void parseEpsonBDCST2(MessageEvent? message)
@@ -151,7 +150,7 @@ public class EPSONPrinter
                                 supply.tonerIndex = tmpPrinter.getSupplyMaxIndex() + 1;
                                 supply.colorIndex = supply.tonerIndex;
                                 supply.isColorant = true;
-                                supply.tonerColor = (int)(TONERCOLOR)toner;
+                                supply.tonerColor = toner;
                                 supply.tonerColorName = TonerColor.get(toner).ToString();
                                 supply.tonerFillingTypeName = "getsUsed";
                                 supply.tonerEmptyPattern = ".*" + supply.tonerColorName + ".*";

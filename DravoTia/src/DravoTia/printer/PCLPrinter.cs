@@ -76,9 +76,7 @@ namespace DravoTia.printer
             {
                 if (usbprinter.isPCLPrinter)
                 {
-                    var pclPrinter = new USBPrinter(usbprinter);
-                    
-                    pclPrinters.Add(pclPrinter);
+                    pclPrinters.Add(new USBPrinter(usbprinter));
                 }
             }
 

@@ -329,9 +329,8 @@ namespace DravoTia.printer
         }
 
         public static string getPrinterLocation(PrinterInfo printerInfo) {
-            string name = "Location";
             RegistryKey subKey = Registry.LocalMachine.OpenSubKey(printerInfo.printerKey);
-            string Location = subKey.GetValue(name,"").ToString();                
+            string Location = subKey.GetValue("Location","").ToString();                
 
             subKey.Close();
             return Location;

@@ -123,8 +123,7 @@ namespace DravoTia.structs
 
         public Boolean inUse()
         {
-            Boolean retVal = isBusy || isIOActive || isProcessing || isPrinting;
-            return retVal;
+            return isBusy || isIOActive || isProcessing || isPrinting;
         }
 
         public PrintQueue getQueue()

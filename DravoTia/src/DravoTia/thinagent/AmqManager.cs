@@ -115,7 +115,6 @@ namespace DravoTia.thinagent
         public void reinit(AmqConfig config) 
         {
             AmqConfig amqConfig = config;
-            String agid = agentId;
             if (config == null) 
             {
                 amqConfig = this.config;
@@ -124,7 +123,7 @@ namespace DravoTia.thinagent
             nofinalize = true;
 
             closeConnection();
-            init(agid, amqConfig);
+            init(agentId, amqConfig);
             nofinalize = false;
         }
 
@@ -378,7 +377,7 @@ namespace DravoTia.thinagent
 
         ThinAgentClient createClientData()
         {
-            ThinAgentClient client = new ThinAgentClient
+            return new ThinAgentClient
             {
                 agentId = agentId,
                 agentVersion = ServiceConfig.serviceVersion,
@@ -396,7 +395,6 @@ namespace DravoTia.thinagent
                 managedDevices = DravoTia.server.PrinterManager.getInstance().getPrinters().Count,
                 unmanagedDevices = 0
             };
-            return client;
         }
     }
 }
