@@ -148,26 +148,26 @@ namespace DravoTia.definition
         }
 
         public static DefaultDefinitionOid load(string filename) {
-            using FileStream fsWrite = new FileStream(filename, System.IO.FileMode.Open, FileAccess.Read);
+            using FileStream fsRead = new FileStream(filename, System.IO.FileMode.Open, FileAccess.Read);
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(DefaultDefinitionOid));
-            DefaultDefinitionOid result = (DefaultDefinitionOid)xmlSerializer.Deserialize(fsWrite);
+            DefaultDefinitionOid result = (DefaultDefinitionOid)xmlSerializer.Deserialize(fsRead);
 
-            if (fsWrite!=null) {
-                fsWrite.Close();
-                fsWrite.Dispose();
+            if (fsRead!=null) {
+                fsRead.Close();
+                fsRead.Dispose();
             }
 
             return result;
         }
 
         public static DefaultDefinitionOid loadCr(string filename) {
-            using FileStream fsWrite = new FileStream(filename, System.IO.FileMode.Open, FileAccess.Read);
+            using FileStream fsRead = new FileStream(filename, System.IO.FileMode.Open, FileAccess.Read);
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(DefaultDefinitionOid));
-            DefaultDefinitionOid result = (DefaultDefinitionOid)xmlSerializer.Deserialize(getDecryptStream(fsWrite));
+            DefaultDefinitionOid result = (DefaultDefinitionOid)xmlSerializer.Deserialize(getDecryptStream(fsRead));
 
-            if (fsWrite!=null) {
-                fsWrite.Close();
-                fsWrite.Dispose();
+            if (fsRead!=null) {
+                fsRead.Close();
+                fsRead.Dispose();
             }
 
             return result;

@@ -94,7 +94,7 @@ namespace DravoTia.definition
 
             XmlSerializer serializer = new XmlSerializer(typeof(ModelDefinitionOid));
 
-            ModelDefinitionOid throwAway = (ModelDefinitionOid)serializer.Deserialize(strm);
+            ModelDefinitionOid retVal = (ModelDefinitionOid)serializer.Deserialize(strm);
             
             if (strm != null)
             {
@@ -102,7 +102,7 @@ namespace DravoTia.definition
                 strm.Dispose();
             }
 
-            return throwAway;
+            return retVal;
         }
 
         public static ModelDefinitionOid loadCr(string filename)
