@@ -219,7 +219,7 @@ namespace DravoTia.calculator
             }
             int max = offset;
             int elemCount = 0;
-            bool parenthesolveExpression = false;
+            bool closedByParenthesis = false;
             while (max + elemCount < formula.Count)
             {
                 object curVal = formula[max + elemCount];
@@ -242,7 +242,7 @@ namespace DravoTia.calculator
                     elemCount = 0;
                     if (CLOSE.Equals(curVal))
                     {
-                        parenthesolveExpression = true;
+                        closedByParenthesis = true;
                         break;
                     }
                 }
@@ -253,7 +253,7 @@ namespace DravoTia.calculator
             }
             // A segment that runs to the end of the list without a closing marker is reduced here,
             // as with the whole list 1 + 2 at top level.
-            if (!parenthesolveExpression && max + elemCount == formula.Count)
+            if (!closedByParenthesis && max + elemCount == formula.Count)
             {
                 parse(formula, max, elemCount);
                 max++;

@@ -695,12 +695,12 @@ namespace DravoTia.definition
             int rowCounter = 0;
 
             //OID hotfix to remove unused "{oid}"
-            string rowRespPatter = request.printerResponse.Replace("\"{oid}\"", "");
+            string rowRespPattern = request.printerResponse.Replace("\"{oid}\"", "");
 
             foreach (string result in resultsList)
             {
                 object resultValue = defaultValue;
-                if (result.ToUpper().Contains(rowRespPatter.ToUpper()))
+                if (result.ToUpper().Contains(rowRespPattern.ToUpper()))
                 {
                     hitRow = true;
                     rowCounter++;

@@ -189,9 +189,9 @@ public class EPSONPrinter
         return (-1);
     }
 
-    private static void setSupplyDesc(Supply supply, int cartidge)
+    private static void setSupplyDesc(Supply supply, int cartridge)
     {
-        switch (cartidge)
+        switch (cartridge)
         {
             case 1:
                 supply.tonerType = 5;

@@ -81,7 +81,7 @@ namespace DravoTia.printer
             int LastError = Marshal.GetLastWin32Error();
             if (LastError>0) {
                 handle = IntPtr.Zero;
-                if (LastError==2) throw new PathNotDoundException("Device konnte nicht gefunden werden");
+                if (LastError==2) throw new PathNotFoundException("Device konnte nicht gefunden werden");
 
                 throw new Win32Exception(LastError);
             }
@@ -177,7 +177,7 @@ namespace DravoTia.printer
         * This thread handles read from the device, looking for correct messages and forking the response parsing
         */
         public void startReader() {
-            readerThread = new Thread(this.dispatcherReadThead);
+            readerThread = new Thread(this.dispatcherReadThread);
             readerRunning = true;
             readerThread.Start();    
         }
@@ -202,7 +202,7 @@ namespace DravoTia.printer
         *  response block parsing 
         */
 
-        public  void dispatcherReadThead() {
+        public  void dispatcherReadThread() {
             string buffer="";
             byte[] completeBuffer;
             uint count = 0;
@@ -245,7 +245,7 @@ namespace DravoTia.printer
                                 if (messageEvent != null) {
                                     messageEvent(new MessageEvent(this, s));
                                 }
-                                parseReqult(s);
+                                parseResult(s);
                             }
                             buffer = buffer.Substring(blockEnd + 1);
                         }
@@ -272,7 +272,7 @@ namespace DravoTia.printer
         /*
          * @param Message : letzter Reader Nachricht
          */
-        private void parseReqult(string message) {
+        private void parseResult(string message) {
             if (!String.IsNullOrWhiteSpace(message)) {
 
                 if (definition==null) {
@@ -294,28 +294,28 @@ namespace DravoTia.printer
                                 ustatusEvent(new MessageEvent(this,message));
                             } else
                             lock (dispatcherLock) {
-                                PCLRequest dispachterEntry;
-                                if (dispatcher.TryGetValue(checkLine, out dispachterEntry)) {
+                                PCLRequest dispatcherEntry;
+                                if (dispatcher.TryGetValue(checkLine, out dispatcherEntry)) {
 
-                                    dispachterEntry.responseMessage = message;
-                                    dispachterEntry.responseLines   = splitResult;
+                                    dispatcherEntry.responseMessage = message;
+                                    dispatcherEntry.responseLines   = splitResult;
 
-                                    if (dispatcherEvent!=null) dispatcherEvent(dispachterEntry);
+                                    if (dispatcherEvent!=null) dispatcherEvent(dispatcherEntry);
                                     else 
-                                    if (dispachterEntry.pclRequest.patterns!=null) {
+                                    if (dispatcherEntry.pclRequest.patterns!=null) {
                                         // Durchsuchen nach Pattern in den Ergebnisse
                                         getWriteLock();
-                                        foreach (RequestPattern pattern in dispachterEntry.pclRequest.patterns) {
+                                        foreach (RequestPattern pattern in dispatcherEntry.pclRequest.patterns) {
                                             try {
-                                                pattern.handlePattern(this, splitResult, dispachterEntry.pclRequest, null);
+                                                pattern.handlePattern(this, splitResult, dispatcherEntry.pclRequest, null);
                                             } catch (Exception e) {
-                                                ServiceConfig.logger.LogError("Fehler bei "+dispachterEntry.pclRequest.GetType().Name+" Pattern Verarbeitung für Drucker: "+printerName,e,500);
+                                                ServiceConfig.logger.LogError("Fehler bei "+dispatcherEntry.pclRequest.GetType().Name+" Pattern Verarbeitung für Drucker: "+printerName,e,500);
                                             }
                                         }
                                         releaseWriteLock();
                                     }
                                     dispatcher.Remove(checkLine);
-                                    dispachterEntry.finished.Set();
+                                    dispatcherEntry.finished.Set();
 
                                 }
 

@@ -27,7 +27,7 @@ namespace DravoTia.thinagent
         private readonly String masterSuffix = "_thinmaster";
         private readonly String slaveSuffix = "_thinslave";
 
-        private bool queueStartet = false;
+        private bool queueStarted = false;
         private int expire = 72;
         private Thread queueThread;
         private Thread messageHandlerThread;
@@ -172,14 +172,14 @@ namespace DravoTia.thinagent
             return exchangeInitialized;
         }
 
-        public bool isQueueStartet()
+        public bool isQueueStarted()
         {
-            return queueStartet;
+            return queueStarted;
         }
 
-        public void setQueueStartet(bool queueStartet)
+        public void setQueueStarted(bool queueStarted)
         {
-            this.queueStartet = queueStartet;
+            this.queueStarted = queueStarted;
         }
 
         public void messageHandlerThreadFunc()
@@ -192,7 +192,7 @@ namespace DravoTia.thinagent
         public void messageQueueThreadFunc()
         {
             Thread.CurrentThread.Name = "AMQ Message Queue Timer";
-            while (this.queueStartet)
+            while (this.queueStarted)
             {
                 if (!inHandler)
                 {
@@ -218,7 +218,7 @@ namespace DravoTia.thinagent
                 Int32 queuePointer = 0;
 
 
-                while (this.queueStartet)
+                while (this.queueStarted)
                 {
                     lock (queueNotify)
                     {
@@ -302,10 +302,10 @@ namespace DravoTia.thinagent
 
         public void startMessageQueue()
         {
-            if (!isQueueStartet())
+            if (!isQueueStarted())
             {
                 queueThread = new Thread(new ThreadStart(messageQueueThreadFunc));
-                setQueueStartet(true);
+                setQueueStarted(true);
                 queueThread.Start();
                 logger.LogInfo("ThinAgent OutQueue handling started", LogCategory.REMOTEREQUEST);
             }
@@ -313,9 +313,9 @@ namespace DravoTia.thinagent
 
         public void stopMessageQueue()
         {
-            if (isQueueStartet())
+            if (isQueueStarted())
             {
-                setQueueStartet(false);
+                setQueueStarted(false);
 
                 if (queueThread != null)
                     queueThread.Abort();

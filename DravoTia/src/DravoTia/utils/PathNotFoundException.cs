@@ -5,9 +5,9 @@ using System;
 
 namespace DravoTia.utils
 {
-    public class PathNotDoundException : Exception
+    public class PathNotFoundException : Exception
     {
-        public PathNotDoundException(string message) : base(message)
+        public PathNotFoundException(string message) : base(message)
         {
         }
     }
